@@ -15,15 +15,15 @@ using Reflector.CodeModel;
 using System.Diagnostics;
 using System.Windows.Threading;
 using Refunctor.PowerPack;
-using Refunctor.UI;
-using Refunctor.Options;
+using static Refunctor.UI;
+using static Refunctor.Options;
 
 namespace FileEditing
 {
     static partial class FileOperations
     {
         /// <summary>
-        /// Derives the output paths from the source name, e.g. "C:\src\Hello.fs" with setting ja
+        /// Derives the output paths from the source name, e.g. "C:\src\Hello.fs" with output path
         /// "C:\out" gives "Hello.exe" and "C:\out\Hello.exe". Callers set the editor text and dirty
         /// flag before calling this.
         /// </summary>
@@ -31,7 +31,7 @@ namespace FileEditing
         {
             self.sourceFileFullName = path;
             self.outputFileName = Path.GetFileNameWithoutExtension(path) + ".exe";
-            self.outputFileFullName = Path.Combine(self.setting.ja, self.outputFileName);
+            self.outputFileFullName = Path.Combine(self.setting.fsharpProgramOutputPath, self.outputFileName);
             self.fileLabel.Content = self.sourceFileFullName;
         }
 
@@ -281,10 +281,10 @@ namespace FileEditing
             internal void Invoke(object sender, ExecutedRoutedEventArgs e)
             {
                 // Compiles without a second argument of true, unlike the Compile command; the
-                // loading below runs only when the build succeeds and the jb setting is on.
+                // loading below runs only when the build succeeds and loadToReflectAfterCompiled is on.
                 var compileResult = self.compile(false);
 
-                if (compileResult && self.setting.jb)
+                if (compileResult && self.setting.loadToReflectAfterCompiled)
                 {
                     var assemblyManager = (IAssemblyManager)self.serviceProvider.GetService(typeof(IAssemblyManager));
 
@@ -430,7 +430,7 @@ namespace FileEditing
 
             public override Unit Invoke(Unit unitVar0)
             {
-                var newFileModel = new OpenNewFileDialog(self.setting.iy);
+                var newFileModel = new OpenNewFileDialog(self.setting.programPath);
 
                 var showResult = newFileModel.ShowDialog();
 

@@ -25,7 +25,7 @@ namespace Refunctor
     internal sealed class InteractiveConsole : ContentControl
     {
         InteractiveConsole self = null;
-        Process fsiProcess = new Process();
+        internal Process fsiProcess = new Process();
         ConcurrentQueue<string> outputQueue = new ConcurrentQueue<string>();
         bool cleared = false;
         List<string> history = new List<string>();
@@ -211,8 +211,7 @@ namespace Refunctor
             var path = setting.InteractivePath;
             if (string.IsNullOrWhiteSpace(setting.InteractivePath))
                 path = Options.InteractiveOption.Default.InteractivePath;
-            // This checks the fallback path, but the message below names the configured path,
-            // which may be empty.
+            // The message below names the path that was checked, the fallback when none is set.
             if (File.Exists(path))
             {
                 //Init and launch fsi
@@ -238,7 +237,7 @@ namespace Refunctor
                 this.canScriptFileLoaded = false;
                 this.editor.SyntaxHighlighting = null;
                 this.editor.Document.Insert(0,
-                    "Refunctor cannot locate " + setting.InteractivePath + " in your machine."
+                    "Refunctor cannot locate " + path + " in your machine."
                     + Environment.NewLine + "Please locate fsi.exe in Options dialog."
                     + Environment.NewLine + "Or please make sure to install fsharp. Please visit http://www.fsharp.net for more info. ");
             }
@@ -405,9 +404,7 @@ namespace Refunctor
                             //error: command is not valid or there're errors in output
                             editor.AppendText("\n\n--> Invalid command or parameter!\n\n");
                             this.AppendPrompt();
-                            // The caret lands one character before the end, inside the read-only
-                            // prompt.
-                            editor.Select(doc.TextLength - 1, 0);
+                            editor.Select(doc.TextLength, 0);
                             
                             //Append to history
                             this.history.Add(cmd.Trim());
