@@ -1,7 +1,6 @@
 // Stand-in for AvalonEdit's highlighting registry and .xshd loader
 // (ICSharpCode.AvalonEdit.Highlighting, .Xshd), which the package registry does not serve:
 // definitions are read and looked up by name; drawing their colours is out of its scope.
-using System;
 using System.Collections.Generic;
 using System.Xml;
 using System.Xml.Linq;
