@@ -37,8 +37,8 @@ namespace FileEditing
 
         /// <summary>
         /// Runs cont only when there are no unsaved changes, or after the user answers Yes (save
-        /// first) or No (discard). Cancel, or closing the box, skips cont, so the pending new or
-        /// open action is abandoned.
+        /// first, and the save succeeds) or No (discard). Cancel, closing the box or a failed save
+        /// skips cont, so the pending new or open action is abandoned.
         /// </summary>
         internal static void ConfirmSaveThen(ProgramEditor self, FSharpFunc<Unit, Unit> cont)
         {
@@ -48,11 +48,13 @@ namespace FileEditing
                 switch (MessageBox.Show(message, "Refunctor", MessageBoxButton.YesNoCancel, MessageBoxImage.Question))
                 {
                     case MessageBoxResult.Yes:
-                        // The save result is ignored: the dirty flag is cleared and cont still
-                        // runs even if the save failed.
-                        var saveResult = FileOperations.saveTextFile(self, self.sourceFileFullName);
-                        self.isFileDirty = false;
-                        cont.Invoke(null);
+                        // Only a successful save clears the dirty flag and runs cont; a failed
+                        // save keeps the edits and abandons the pending action.
+                        if (FileOperations.saveTextFile(self, self.sourceFileFullName))
+                        {
+                            self.isFileDirty = false;
+                            cont.Invoke(null);
+                        }
                         break;
                     case MessageBoxResult.No:
                         cont.Invoke(null);
@@ -365,9 +367,9 @@ namespace FileEditing
             internal void Invoke(object sender, ExecutedRoutedEventArgs e)
             {
                 // Saves to the current source path with no dialog; like ConfirmSaveThen, it clears
-                // the dirty flag whatever the save returned.
-                var saveResult = FileOperations.saveTextFile(self, self.sourceFileFullName);
-                self.isFileDirty = false;
+                // the dirty flag only when the save succeeded.
+                if (FileOperations.saveTextFile(self, self.sourceFileFullName))
+                    self.isFileDirty = false;
             }
         }
 

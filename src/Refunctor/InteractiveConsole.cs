@@ -51,10 +51,10 @@ namespace Refunctor
                 if (e.Data != null)
                 {
                     var data = e.Data;
-                    // Only the first "> " in a line splits it. Text before the marker and text
-                    // after it are queued as separate lines. "a> b" queues "a" and "b", and a
-                    // second marker stays inside the second part.
-                    var idx = data.IndexOf("> ");
+                    // Only a "> " prompt at the start of a line splits it: an empty line and the
+                    // text after it are queued. "> a> b" queues "" and "a> b", and a marker
+                    // further along, as in "a> b", stays in the line.
+                    var idx = data.StartsWith("> ", StringComparison.Ordinal) ? 0 : -1;
                     if (idx >= 0) //signal of error or something else happened
                     {
                         outputQueue.Enqueue(data.Substring(0, idx));
@@ -245,18 +245,23 @@ namespace Refunctor
 
         internal void RestartFSIProcess()
         {
-            // Only a process that was started and is still running gets detached and killed. The
-            // handlers are removed first so the old process cannot feed the queue.
-            if (canScriptFileLoaded && !fsiProcess.HasExited)
+            // A process that was started gets detached, even when it has exited by itself, so the
+            // reads can begin again and InitFSIProcess does not add the handlers twice. The
+            // handlers are removed first so the old process cannot feed the queue. Only a process
+            // that is still running gets killed.
+            if (canScriptFileLoaded)
             {
                 fsiProcess.CancelErrorRead();
                 fsiProcess.CancelOutputRead();
                 fsiProcess.ErrorDataReceived -= dataOrErrorhandler; 
                 fsiProcess.OutputDataReceived -= dataOrErrorhandler;
-                fsiProcess.Kill();
-                // The wait ensures the old process has ended before the console is cleared and a
-                // new one is started.
-                fsiProcess.WaitForExit();
+                if (!fsiProcess.HasExited)
+                {
+                    fsiProcess.Kill();
+                    // The wait ensures the old process has ended before the console is cleared
+                    // and a new one is started.
+                    fsiProcess.WaitForExit();
+                }
             }
             ClearConsole();
             //Start new process
@@ -618,7 +623,7 @@ namespace Refunctor
                     fsiProcess.StandardInput.WriteLine("#silentCd;;");
                     // The working directory changes to the script's folder before #load, so
                     // relative paths in the script resolve from there.
-                    fsiProcess.StandardInput.WriteLine(string.Concat("#cd ",Path.GetDirectoryName(filename), ";;"));
+                    fsiProcess.StandardInput.WriteLine(string.Concat("#cd \"",Path.GetDirectoryName(filename), "\";;"));
                     fsiProcess.StandardInput.WriteLine(string.Concat("#silentCd;;"));
                     fsiProcess.StandardInput.WriteLine(string.Concat("#load \"", filename, "\";;"));
                     fsiProcess.StandardInput.Flush();

@@ -98,7 +98,7 @@ namespace Refunctor
                 outputPathText.Width = 400.0;
                 outputPathText.Height = 25.0;
                 outputPathText.FontWeight = System.Windows.FontWeights.Normal;
-                outputPathText.TabIndex = 4;
+                outputPathText.TabIndex = 6;
                 outputPathText.ToolTip = "The path to save the compiled output of current program file.";
                 outputPathButton = new System.Windows.Controls.Button();
                 outputPathButton.Content = "...";
@@ -106,7 +106,7 @@ namespace Refunctor
                 outputPathButton.Width = 30.0;
                 outputPathButton.Margin = new System.Windows.Thickness(5.0, 0.0, 0.0, 0.0);
                 outputPathButton.FontWeight = System.Windows.FontWeights.Normal;
-                outputPathButton.TabIndex = 5;
+                outputPathButton.TabIndex = 7;
                 
 
                 // Load this assembly into Reflector after building
@@ -192,18 +192,19 @@ namespace Refunctor
                 Action<RoutedEventArgs> okCallback = (e) =>
                 {                    
 
-                    // The checks run in order on the trimmed text, and only the first one that
-                    // fails writes its message to the error label. The window then stays open with
+                    // The checks run in order on the trimmed text, skipping a blank box, which
+                    // takes its default below. Only the first one that fails writes its message
+                    // to the error label. The window then stays open with
                     // the previous values, so the user can correct the entry and press OK again.
-                    if (!System.IO.File.Exists(fscPathText.Text.Trim()))
+                    if (!string.IsNullOrWhiteSpace(fscPathText.Text) && !System.IO.File.Exists(fscPathText.Text.Trim()))
                     {
                         errorLabel.Content = "The given F# compiler path is not found!";
                     }
-                    else if (!FileUtility.isValidPath(outputPathText.Text.Trim()))
+                    else if (!string.IsNullOrWhiteSpace(outputPathText.Text) && !FileUtility.isValidPath(outputPathText.Text.Trim()))
                     {
                         errorLabel.Content = "Output File Path is invalid or doesn't exist!";
                     }
-                    else if (!FileUtility.isValidPath(sourceFilePathText.Text.Trim()))
+                    else if (!string.IsNullOrWhiteSpace(sourceFilePathText.Text) && !FileUtility.isValidPath(sourceFilePathText.Text.Trim()))
                     {
                         errorLabel.Content = "Source File Path is invalid or doesn't exist!";
                     }
