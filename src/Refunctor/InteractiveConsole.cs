@@ -81,21 +81,7 @@ namespace Refunctor
         internal void SetSetting(Options.InteractiveOption options)
         {
             setting = options;
-            this.editor.FontFamily = Options.getFont(setting.EditorSettings.FontName);
-            this.editor.FontSize = setting.EditorSettings.FontSize;
-            this.editor.Options.IndentationSize = (int)setting.EditorSettings.TabSize;
-            this.editor.WordWrap = setting.EditorSettings.WordWrap;
-            if (setting.EditorSettings.UseSyntaxHighlighting)
-                this.editor.SyntaxHighlighting = ICSharpCode.AvalonEdit.Highlighting.HighlightingManager.Instance.GetDefinition("F#");
-            else
-                this.editor.SyntaxHighlighting = null;
-            this.editor.Foreground = new SolidColorBrush(setting.EditorSettings.FontColor);
-            this.editor.Background = new SolidColorBrush(setting.EditorSettings.BGColor);
-            this.editor.ShowLineNumbers = setting.EditorSettings.LineNumbering;
-            this.editor.Options.ConvertTabsToSpaces = setting.EditorSettings.ConvertTabsToSpaces;
-            this.editor.Options.ShowEndOfLine = setting.EditorSettings.ShowEndOfLine;
-            this.editor.Options.ShowSpaces = setting.EditorSettings.ShowSpaces;
-            this.editor.Options.ShowTabs = setting.EditorSettings.ShowTabs;
+            UI.applyEditorOption(this.editor, setting.EditorSettings);
             // Each setting is saved as it is applied, including the load at construction time.
             setting.Save();
         }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Media;
 using System.Xml;
 using ICSharpCode.AvalonEdit;
 using ICSharpCode.AvalonEdit.Document;
@@ -82,6 +83,26 @@ namespace Refunctor
             var editor = new TextEditor();
             editor.TextArea.ReadOnlySectionProvider = new ReadOnlyPrefix();
             return editor;
+        }
+
+        /// <summary>Shows the editor's text and indents as the option says.</summary>
+        internal static void applyEditorOption(TextEditor editor, Options.EditorOption option)
+        {
+            editor.FontFamily = Options.getFont(option.FontName);
+            editor.FontSize = option.FontSize;
+            editor.Options.IndentationSize = (int)option.TabSize;
+            editor.WordWrap = option.WordWrap;
+            if (option.UseSyntaxHighlighting)
+                editor.SyntaxHighlighting = ICSharpCode.AvalonEdit.Highlighting.HighlightingManager.Instance.GetDefinition("F#");
+            else
+                editor.SyntaxHighlighting = null;
+            editor.Foreground = new SolidColorBrush(option.FontColor);
+            editor.Background = new SolidColorBrush(option.BGColor);
+            editor.ShowLineNumbers = option.LineNumbering;
+            editor.Options.ConvertTabsToSpaces = option.ConvertTabsToSpaces;
+            editor.Options.ShowEndOfLine = option.ShowEndOfLine;
+            editor.Options.ShowSpaces = option.ShowSpaces;
+            editor.Options.ShowTabs = option.ShowTabs;
         }
 
         /// <summary>The folder the user picks, or None.</summary>
