@@ -93,7 +93,7 @@ namespace Refunctor
             editor.Options.IndentationSize = (int)option.TabSize;
             editor.WordWrap = option.WordWrap;
             if (option.UseSyntaxHighlighting)
-                editor.SyntaxHighlighting = ICSharpCode.AvalonEdit.Highlighting.HighlightingManager.Instance.GetDefinition("F#");
+                editor.SyntaxHighlighting = HighlightingManager.Instance.GetDefinition("F#");
             else
                 editor.SyntaxHighlighting = null;
             editor.Foreground = new SolidColorBrush(option.FontColor);
