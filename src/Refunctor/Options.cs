@@ -193,7 +193,7 @@ namespace Refunctor
                 var okButton = new Button { Content = "OK", Width = 80.0, Height = 25.0, Margin = new Thickness(5.0, 0.0, 0.0, 0.0), IsDefault = true };
                 okButton.Click += (s, e) =>
                 {
-                    if (!File.Exists(pathText.Text.Trim()))
+                    if (!string.IsNullOrWhiteSpace(pathText.Text) && !File.Exists(pathText.Text.Trim()))
                         errorLabel.Content = "The given F# Interactive path is not found!";
                     else
                         Apply(new InteractiveOption(pathText.Text.Trim(), argumentsText.Text.Trim(), editorConfigPad.Settings.Value));
