@@ -81,7 +81,7 @@ namespace FileEditing
             FontSize = 12.0;
             AsmRefCollection = new ObservableCollection<AsmRef>(references);
 
-            var list = new ListBox { ItemsSource = AsmRefCollection, DisplayMemberPath = "jk", SelectionMode = SelectionMode.Extended, Margin = new Thickness(5.0) };
+            var list = new ListBox { ItemsSource = AsmRefCollection, DisplayMemberPath = "Path", SelectionMode = SelectionMode.Extended, Margin = new Thickness(5.0) };
             var addButton = new Button { Content = "Add...", Width = 80.0, Height = 25.0 };
             addButton.Click += (s, e) =>
             {
@@ -116,10 +116,10 @@ namespace FileEditing
     {
         internal AsmRef(string path)
         {
-            jk = path;
+            Path = path;
         }
 
         /// <summary>The assembly's path.</summary>
-        public string jk { get; }
+        public string Path { get; }
     }
 }

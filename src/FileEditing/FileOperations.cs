@@ -632,12 +632,12 @@ namespace FileEditing
             internal ReferenceArgFormatter() { }
 
             /// <summary>
-            /// Builds a quoted reference argument, e.g. jk "C:\lib\A.dll" gives -r:"C:\lib\A.dll";
+            /// Builds a quoted reference argument, e.g. Path "C:\lib\A.dll" gives -r:"C:\lib\A.dll";
             /// the quotes keep paths with spaces as one argument.
             /// </summary>
             public override string Invoke(AsmRef r)
             {
-                return "-r:\"" + r.jk + "\"";
+                return "-r:\"" + r.Path + "\"";
             }
         }
     }
