@@ -298,20 +298,20 @@ namespace Refunctor
                 //
 
                 // RowDefinitions
-                var maxRowSize = new System.Windows.GridLength(0.0, System.Windows.GridUnitType.Auto);
+                var autoRowHeight = new System.Windows.GridLength(0.0, System.Windows.GridUnitType.Auto);
                 // Row 0 sizes to the program option group and row 1 takes all the remaining height
                 // for the editor panel. Rows 2 and 3 size to the divider line and the button bar.
-                grid.RowDefinitions.Add(new System.Windows.Controls.RowDefinition() { Height = maxRowSize });
-                var minRowSize = new System.Windows.GridLength(1.0, System.Windows.GridUnitType.Star);
-                grid.RowDefinitions.Add(new System.Windows.Controls.RowDefinition() { Height = minRowSize });
-                grid.RowDefinitions.Add(new System.Windows.Controls.RowDefinition() { Height = maxRowSize });
-                grid.RowDefinitions.Add(new System.Windows.Controls.RowDefinition() { Height = maxRowSize });
+                grid.RowDefinitions.Add(new System.Windows.Controls.RowDefinition() { Height = autoRowHeight });
+                var starRowHeight = new System.Windows.GridLength(1.0, System.Windows.GridUnitType.Star);
+                grid.RowDefinitions.Add(new System.Windows.Controls.RowDefinition() { Height = starRowHeight });
+                grid.RowDefinitions.Add(new System.Windows.Controls.RowDefinition() { Height = autoRowHeight });
+                grid.RowDefinitions.Add(new System.Windows.Controls.RowDefinition() { Height = autoRowHeight });
 
 
                 // Program Option Group Control
-                var programOptionGruop = buildProgramOptionGruop();
-                System.Windows.Controls.Grid.SetRow(programOptionGruop, 0);
-                grid.Children.Add(programOptionGruop);
+                var programOptionGroup = buildProgramOptionGroup();
+                System.Windows.Controls.Grid.SetRow(programOptionGroup, 0);
+                grid.Children.Add(programOptionGroup);
 
 
                 // Editor option panel 
@@ -329,26 +329,26 @@ namespace Refunctor
 
 
                 // Buttons
-                var cancelButtonStackPanel = new System.Windows.Controls.StackPanel();
-                cancelButtonStackPanel.Orientation = System.Windows.Controls.Orientation.Horizontal;
-                cancelButtonStackPanel.Margin = new System.Windows.Thickness(0.0, 5.0, 0.0, 5.0);
-                cancelButtonStackPanel.HorizontalAlignment = System.Windows.HorizontalAlignment.Right;
-                System.Windows.Controls.Grid.SetRow(cancelButtonStackPanel, 3);
+                var buttonStackPanel = new System.Windows.Controls.StackPanel();
+                buttonStackPanel.Orientation = System.Windows.Controls.Orientation.Horizontal;
+                buttonStackPanel.Margin = new System.Windows.Thickness(0.0, 5.0, 0.0, 5.0);
+                buttonStackPanel.HorizontalAlignment = System.Windows.HorizontalAlignment.Right;
+                System.Windows.Controls.Grid.SetRow(buttonStackPanel, 3);
                 // The error label goes in first, so it sits to the left of the buttons. Because
                 // the panel is right-aligned, a longer message pushes leftward and the buttons
                 // stay in place.
-                cancelButtonStackPanel.Children.Add(errorLabel);
+                buttonStackPanel.Children.Add(errorLabel);
 
                 resetButton.Click += new RoutedEventHandler(setResetDelegate(resetCallback));
-                cancelButtonStackPanel.Children.Add(resetButton);
+                buttonStackPanel.Children.Add(resetButton);
 
                 okButton.Click += new RoutedEventHandler(setOKDelegate(okCallback));
-                cancelButtonStackPanel.Children.Add(okButton);
+                buttonStackPanel.Children.Add(okButton);
 
                 cancelButton.Click += new RoutedEventHandler(setCancelDelegate(cancelCallback));
-                cancelButtonStackPanel.Children.Add(cancelButton);
+                buttonStackPanel.Children.Add(cancelButton);
 
-                grid.Children.Add(cancelButtonStackPanel);
+                grid.Children.Add(buttonStackPanel);
 
 
                 //-------------------------------------
@@ -421,7 +421,7 @@ namespace Refunctor
             /// This builds the "Program Options" group: one labeled row each for the arguments,
             /// compiler path, source path and output path, followed by the load check box.
             /// </summary>
-            internal GroupBox buildProgramOptionGruop()
+            internal GroupBox buildProgramOptionGroup()
             {
                 var groupControl = new GroupBox();
                 groupControl.Header = "Program Options";
@@ -433,7 +433,7 @@ namespace Refunctor
                 // Five auto-height rows, indexed 0 to 4, one for each stack panel placed below.
                 // Adding a panel at a higher row needs another row here.
                 var rowDefinitions = from x in Enumerable.Range(1, 5) select x;
-                rowDefinitions.ToList().ForEach(delegate(System.Int32 _arg3)
+                rowDefinitions.ToList().ForEach(delegate(System.Int32 row)
                                                     {
                                                         grid.RowDefinitions.Add(new System.Windows.Controls.RowDefinition() { Height = new System.Windows.GridLength(0.0, System.Windows.GridUnitType.Auto) });
                                                     });
@@ -444,11 +444,11 @@ namespace Refunctor
                 compilerOptionsStackPanel.Margin = new System.Windows.Thickness(5.0, 5.0, 0.0, 0.0);
                 System.Windows.Controls.Grid.SetRow(compilerOptionsStackPanel, 0);
 
-                System.Windows.Controls.Label compilerOptionsPathLabel = new System.Windows.Controls.Label();
-                compilerOptionsPathLabel.Content = "F# Compiler Startup:";
-                compilerOptionsPathLabel.Width = 150.0;
-                compilerOptionsPathLabel.FontWeight = System.Windows.FontWeights.Normal;
-                compilerOptionsStackPanel.Children.Add(compilerOptionsPathLabel);
+                System.Windows.Controls.Label compilerOptionsLabel = new System.Windows.Controls.Label();
+                compilerOptionsLabel.Content = "F# Compiler Startup:";
+                compilerOptionsLabel.Width = 150.0;
+                compilerOptionsLabel.FontWeight = System.Windows.FontWeights.Normal;
+                compilerOptionsStackPanel.Children.Add(compilerOptionsLabel);
                 compilerOptionsStackPanel.Children.Add(this.compilerOptionsText);
                 grid.Children.Add(compilerOptionsStackPanel);
 
@@ -475,7 +475,7 @@ namespace Refunctor
                     (Action<RoutedEventArgs> callback) =>
                         eventTarget.Click += new RoutedEventHandler((object sender, RoutedEventArgs e) => callback(e));
 
-                setCallback(fscPathButton)(_arg4 => this.setFscPath());
+                setCallback(fscPathButton)(e => this.setFscPath());
                 fscPathStackPanel.Children.Add(this.fscPathButton);
                 grid.Children.Add(fscPathStackPanel);
 
@@ -492,7 +492,7 @@ namespace Refunctor
                 saveFilePathLabel.FontWeight = System.Windows.FontWeights.Normal;
                 saveFilePathStackPanel.Children.Add(saveFilePathLabel);
                 saveFilePathStackPanel.Children.Add(this.sourceFilePathText);
-                setCallback(this.saveFilePathButton)(delegate(RoutedEventArgs _arg5)
+                setCallback(this.saveFilePathButton)(delegate(RoutedEventArgs e)
                 {
                     var _value = UI.getFolderPath();
                     // An F# option of None is represented as null, so null here means no folder
@@ -523,7 +523,7 @@ namespace Refunctor
 
 
                 var outputPathButton = this.outputPathButton;
-                setCallback(outputPathButton)(delegate(RoutedEventArgs _arg6)
+                setCallback(outputPathButton)(delegate(RoutedEventArgs e)
                 {
                     var _value = UI.getFolderPath();
                     if (_value != null)
@@ -540,12 +540,12 @@ namespace Refunctor
 
                 grid.Children.Add(outputFilePathStackPanel);
 
-                System.Windows.Controls.StackPanel loadPinStackPanel = new System.Windows.Controls.StackPanel();
-                loadPinStackPanel.Orientation = System.Windows.Controls.Orientation.Horizontal;
-                loadPinStackPanel.Margin = new System.Windows.Thickness(5.0, 5.0, 0.0, 0.0);
-                System.Windows.Controls.Grid.SetRow(loadPinStackPanel, 4);
-                loadPinStackPanel.Children.Add(loadToReflectorAfterBuildChkBox);
-                grid.Children.Add(loadPinStackPanel);
+                System.Windows.Controls.StackPanel loadCheckBoxStackPanel = new System.Windows.Controls.StackPanel();
+                loadCheckBoxStackPanel.Orientation = System.Windows.Controls.Orientation.Horizontal;
+                loadCheckBoxStackPanel.Margin = new System.Windows.Thickness(5.0, 5.0, 0.0, 0.0);
+                System.Windows.Controls.Grid.SetRow(loadCheckBoxStackPanel, 4);
+                loadCheckBoxStackPanel.Children.Add(loadToReflectorAfterBuildChkBox);
+                grid.Children.Add(loadCheckBoxStackPanel);
 
 
                 groupControl.Content = grid;
