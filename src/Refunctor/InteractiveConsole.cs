@@ -24,7 +24,6 @@ namespace Refunctor
     [Serializable]
     internal sealed class InteractiveConsole : ContentControl
     {
-        InteractiveConsole self = null;
         internal Process fsiProcess = new Process();
         ConcurrentQueue<string> outputQueue = new ConcurrentQueue<string>();
         bool cleared = false;
@@ -41,8 +40,6 @@ namespace Refunctor
 
         public InteractiveConsole()
         {
-            self = this;
-
             // This handler runs on a process reader thread, not the UI thread. For that reason it
             // only feeds the concurrent queue and never touches the editor.
             this.dataOrErrorhandler = (s, e) =>
@@ -211,7 +208,7 @@ namespace Refunctor
                 fsiProcess.StartInfo.Arguments = setting.Arguments;
                 fsiProcess.OutputDataReceived += dataOrErrorhandler;
                 fsiProcess.ErrorDataReceived += dataOrErrorhandler;
-                var x = fsiProcess.Start();
+                fsiProcess.Start();
                 fsiProcess.BeginErrorReadLine();
                 fsiProcess.BeginOutputReadLine();
                 this.canScriptFileLoaded = true;
@@ -328,7 +325,7 @@ namespace Refunctor
                         editor.ScrollToEnd();
                         return true;
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                         return false;
                     }
@@ -351,7 +348,7 @@ namespace Refunctor
                         editor.ScrollToEnd();
                         return true;
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                         return false;
                     }
@@ -421,7 +418,7 @@ namespace Refunctor
             while (outputQueue.Count > 0)
             {
                 string result = null;
-                var ok = outputQueue.TryDequeue(out result);
+                outputQueue.TryDequeue(out result);
                 // If TryDequeue fails, result stays null and AppendLine adds an empty line.
                 sb.AppendLine(result);
             }
@@ -429,8 +426,7 @@ namespace Refunctor
             int idxOfNextCommand = 0;
             {
                 var n = 0;
-                var z = expectedPrompts;
-                while (n <= z)
+                while (n <= expectedPrompts)
                 {
                     if (idxOfNextCommand + 1 < sb.Length
                         && sb[idxOfNextCommand] == '>'
@@ -480,7 +476,7 @@ namespace Refunctor
         void InitializeComponents()
         {      
             //Control Setup
-            UI.InvokerItemType<RoutedUICommand>[] testItems = new UI.InvokerItemType<RoutedUICommand>[]
+            UI.InvokerItemType<RoutedUICommand>[] toolbarItems = new UI.InvokerItemType<RoutedUICommand>[]
             {
                         UI.InvokerItemType<RoutedUICommand>.NewCommandItem(Tuple.Create("InteractiveSave", "Save (Ctrl+S)", ApplicationCommands.Save)),
                         UI.InvokerItemType<RoutedUICommand>.NewCommandItem(Tuple.Create("Load Script File", "Load Script File", Commands.RefunctorCommands.LoadScriptFileCommand)),
@@ -500,7 +496,7 @@ namespace Refunctor
                         UI.InvokerItemType<RoutedUICommand>.NewCommandItem(Tuple.Create("Options", "Options", Commands.RefunctorCommands.OptionsCommand))
             };
 
-            UI.InvokerItemType<RoutedUICommand>[] testContextMenu = new UI.InvokerItemType<RoutedUICommand>[]
+            UI.InvokerItemType<RoutedUICommand>[] contextMenuItems = new UI.InvokerItemType<RoutedUICommand>[]
             {
                 UI.InvokerItemType<RoutedUICommand>.NewCommandItem(Tuple.Create("Reset Session", string.Empty, Commands.RefunctorCommands.ResetSessionCommand)),
                 UI.InvokerItemType<RoutedUICommand>.Separator,
@@ -515,7 +511,7 @@ namespace Refunctor
                 UI.InvokerItemType<RoutedUICommand>.NewCommandItem(Tuple.Create("Clear History", string.Empty, Commands.RefunctorCommands.ClearHistoryCommand))
             };
 
-            this.toolbar = UI.buildToolbar(testItems);
+            this.toolbar = UI.buildToolbar(toolbarItems);
             this.editor = UI.getEditor(); //editor is instantiated
 
             //Create border
@@ -530,7 +526,7 @@ namespace Refunctor
             // The bordered editor is placed above its siblings.
             Panel.SetZIndex(editorWithBorder, int.MaxValue);
             editorWithBorder.Child = editor; //Connect it to the editor
-            editor.ContextMenu = UI.buildContextMenu(testContextMenu);
+            editor.ContextMenu = UI.buildContextMenu(contextMenuItems);
             // Keys that HandleInput handles are marked handled, so the editor does not process
             // them again.
             editor.TextArea.KeyDown += (s, o) => { if (HandleInput(o.Key)) o.Handled = true; };
@@ -543,8 +539,8 @@ namespace Refunctor
             Grid.SetRow(this.toolbar, 0);
             Grid.SetRow(editorWithBorder, 1);
 
-            var _x = g.Children.Add(toolbar);
-            var _y = g.Children.Add(editorWithBorder);
+            g.Children.Add(toolbar);
+            g.Children.Add(editorWithBorder);
             //Rebuild the Internaled Children
             this.Content = g;
         }
@@ -638,7 +634,7 @@ namespace Refunctor
             this.makeCommandBinding(Commands.RefunctorCommands.OptionsCommand,
             (s, o) =>
             {
-                var opt = new Options.FSPadOptionsWindow(setting, self);
+                var opt = new Options.FSPadOptionsWindow(setting, this);
                 opt.ShowModalDialog();
             },
             (s, e) =>
@@ -660,8 +656,6 @@ namespace Refunctor
                 // This is a prefix match, so "#fzz\"9\";;" also counts as #fz.
                 if (items[0].StartsWith(customCmd))
                 {
-                    customStr = items[1];
-                    var cc = items[0];
                     return FSharpOption<Tuple<string, string>>.Some(Tuple.Create(customCmd, customStr));
                 }
             }
@@ -682,9 +676,9 @@ namespace Refunctor
                 FSharpList<string>.Cons("#cls;;", FSharpList<string>.Cons("#clear;;", FSharpList<string>.Empty)));
         }
 
-        void makeCommandBinding<a>(a command, ExecutedRoutedEventHandler execute, CanExecuteRoutedEventHandler canExecute) where a : ICommand
+        void makeCommandBinding<T>(T command, ExecutedRoutedEventHandler execute, CanExecuteRoutedEventHandler canExecute) where T : ICommand
         {
-            var x = this.CommandBindings.Add(new CommandBinding(command, execute, canExecute));
+            this.CommandBindings.Add(new CommandBinding(command, execute, canExecute));
         }
     }
 }
