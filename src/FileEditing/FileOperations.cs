@@ -155,11 +155,11 @@ namespace FileEditing
         internal class DirtyFlagSetter : FSharpFunc<EventArgs, Unit>
         {
             [DebuggerBrowsableAttribute(DebuggerBrowsableState.Never)]
-            public ProgramEditor @this;
+            public ProgramEditor self;
 
-            public override Unit Invoke(EventArgs _arg8)
+            public override Unit Invoke(EventArgs e)
             {
-                @this.isFileDirty = true;
+                self.isFileDirty = true;
                 return null;
             }
         }
@@ -178,7 +178,7 @@ namespace FileEditing
             internal void Invoke(object sender, ExecutedRoutedEventArgs e)
             {
                 var dialog = new Refunctor.ProgramPadOptionDialog.ProgramOptionWindow(self.setting);
-                var showResult = dialog.ShowDialog();
+                dialog.ShowDialog();
                 // DialogResult here is the dialog's own result type: OK applies the edited
                 // settings, Reset applies the defaults, and any other result leaves the settings
                 // unchanged.
@@ -219,7 +219,7 @@ namespace FileEditing
 
             internal void Invoke(object sender, ExecutedRoutedEventArgs e)
             {
-                var result = self.compile(true);
+                self.compile(true);
             }
         }
 
@@ -282,7 +282,7 @@ namespace FileEditing
 
             internal void Invoke(object sender, ExecutedRoutedEventArgs e)
             {
-                // Compiles without a second argument of true, unlike the Compile command; the
+                // Compiles with no success message, unlike the Compile command; the
                 // loading below runs only when the build succeeds and loadToReflectAfterCompiled is on.
                 var compileResult = self.compile(false);
 
@@ -290,11 +290,9 @@ namespace FileEditing
                 {
                     var assemblyManager = (IAssemblyManager)self.serviceProvider.GetService(typeof(IAssemblyManager));
 
-                    FSharpFunc<IAssembly, FSharpOption<IAssembly>> func = new FileOperations.AssemblyLocationFilter(self);
-
                     // TryPick returns the first assembly whose location equals the output path, or
                     // null (None) when none is loaded yet.
-                    var result = SeqModule.TryPick<IAssembly, IAssembly>(func, SeqModule.Cast<IAssembly>(assemblyManager.Assemblies));
+                    var result = SeqModule.TryPick<IAssembly, IAssembly>(new FileOperations.AssemblyLocationFilter(self), SeqModule.Cast<IAssembly>(assemblyManager.Assemblies));
 
                     IWindowManager windowManager = (IWindowManager)self.serviceProvider.GetService(typeof(IWindowManager));
 
@@ -311,7 +309,7 @@ namespace FileEditing
                     }
 
 
-                    var asm = assemblyManager.LoadFile(self.outputFileFullName);
+                    assemblyManager.LoadFile(self.outputFileFullName);
 
                     var asmName = Path.GetFileNameWithoutExtension(self.outputFileName);
 
@@ -323,9 +321,9 @@ namespace FileEditing
 
                         var message = String.Concat("Select\n", asmPath);
 
-                        var sendCopyDataMessageResult = RemoteController.sendCopyDataMessage(message);
+                        RemoteController.sendCopyDataMessage(message);
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
 
                     }
@@ -395,7 +393,7 @@ namespace FileEditing
                 this.self = self;
             }
 
-            public override Unit Invoke(Unit unitVar0)
+            public override Unit Invoke(Unit unit)
             {
                 var dialog = new OpenFileDialog { DefaultExt = ".fs", Filter = "FSharp File |*.fs", RestoreDirectory = true, Multiselect = false };
 
@@ -430,20 +428,20 @@ namespace FileEditing
                 this.self = self;
             }
 
-            public override Unit Invoke(Unit unitVar0)
+            public override Unit Invoke(Unit unit)
             {
-                var newFileModel = new OpenNewFileDialog(self.setting.programPath);
+                var newFileDialog = new OpenNewFileDialog(self.setting.programPath);
 
-                var showResult = newFileModel.ShowDialog();
+                newFileDialog.ShowDialog();
 
-                switch (newFileModel.DialogResult)
+                switch (newFileDialog.DialogResult)
                 {
                     case DialogResult.OK:
                         // Clearing raises TextChanged and marks the file dirty, so the flag is
                         // reset after it.
                         self.editor.Clear();
                         self.isFileDirty = false;
-                        FileOperations.SetSourceFile(self, newFileModel.FullFileName);
+                        FileOperations.SetSourceFile(self, newFileDialog.FullFileName);
                         break;
                     default:
                         break;
@@ -582,7 +580,7 @@ namespace FileEditing
             {
                 var dialog = new AsmRefDialog(self.asmRefCollection);
 
-                var showResult = dialog.ShowDialog();
+                dialog.ShowDialog();
 
                 // The collection is replaced with the dialog's list whatever way the dialog was
                 // closed, so a cancelled dialog still overwrites the references with its contents.
