@@ -24,18 +24,17 @@ namespace Refunctor
             {
                 // This sample code implements a custom OK,Cancel,Reset dialog box
                 // for Refunctor by using WPF.
-                var self = this as Window;
-                self.Title = "Options";
-                self.WindowStyle = WindowStyle.ToolWindow;
-                self.WindowStartupLocation = WindowStartupLocation.CenterScreen;
-                self.Width = 640.0;
-                self.Height = 540.0;
-                self.ShowInTaskbar = true;
-                self.SnapsToDevicePixels = true;
+                Title = "Options";
+                WindowStyle = WindowStyle.ToolWindow;
+                WindowStartupLocation = WindowStartupLocation.CenterScreen;
+                Width = 640.0;
+                Height = 540.0;
+                ShowInTaskbar = true;
+                SnapsToDevicePixels = true;
                 // The size is fixed at 640 by 540, and the editor row absorbs whatever height the
                 // option group leaves.
-                self.ResizeMode = ResizeMode.NoResize; // fixed dialog size.
-                self.FontSize = 12.0;
+                ResizeMode = ResizeMode.NoResize; // fixed dialog size.
+                FontSize = 12.0;
 
                 //-------------------------------------
                 // UI Controls
@@ -180,7 +179,7 @@ namespace Refunctor
                     // Reset only records the choice and closes the window. The fields and the
                     // setting are left untouched, and the caller decides what resetting means.
                     this.optionDialogResult = UI.DialogResult.Reset;                    
-                    self.Close();
+                    Close();
                 };
 
                 // This adapts an Action taking only the event args into a RoutedEventHandler, and
@@ -272,7 +271,7 @@ namespace Refunctor
                                             loadToReflectorAfterBuildChkBox.IsChecked.Value,
                                             (editorConfigPad.Settings).Value );
                         this.optionDialogResult = UI.DialogResult.OK;
-                        self.Close();
+                        Close();
                     }
 
                     
@@ -286,7 +285,7 @@ namespace Refunctor
                 {
                     this.optionDialogResult = UI.DialogResult.Cancel;
 
-                    self.Close();
+                    Close();
                 };
 
 
@@ -339,13 +338,13 @@ namespace Refunctor
                 // stay in place.
                 buttonStackPanel.Children.Add(errorLabel);
 
-                resetButton.Click += new RoutedEventHandler(setResetDelegate(resetCallback));
+                resetButton.Click += setResetDelegate(resetCallback);
                 buttonStackPanel.Children.Add(resetButton);
 
-                okButton.Click += new RoutedEventHandler(setOKDelegate(okCallback));
+                okButton.Click += setOKDelegate(okCallback);
                 buttonStackPanel.Children.Add(okButton);
 
-                cancelButton.Click += new RoutedEventHandler(setCancelDelegate(cancelCallback));
+                cancelButton.Click += setCancelDelegate(cancelCallback);
                 buttonStackPanel.Children.Add(cancelButton);
 
                 grid.Children.Add(buttonStackPanel);
@@ -367,7 +366,7 @@ namespace Refunctor
                 //
                 // Make the UI display
                 //
-                self.Content = grid;
+                Content = grid;
             }
 
             /// <summary>
@@ -401,7 +400,6 @@ namespace Refunctor
             /// </summary>
             internal void setFscPath()
             {
-                bool userClickedOK = true;
                 var openFileDialog = new Microsoft.Win32.OpenFileDialog();
                 openFileDialog.DefaultExt = ".exe";
                 // The filter lists only files named fsc.exe, so the picker cannot select some
@@ -411,7 +409,7 @@ namespace Refunctor
 
                 // ShowDialog returns a nullable bool. Comparing it with true treats both false and
                 // null as "nothing chosen", which leaves the path unchanged.
-                if (openFileDialog.ShowDialog() == userClickedOK)
+                if (openFileDialog.ShowDialog() == true)
                 {
                     this.fscPathText.Text = openFileDialog.FileName;
                 }
@@ -465,9 +463,6 @@ namespace Refunctor
                 fscPathStackPanel.Children.Add(fscPathLabel);
 
                 fscPathStackPanel.Children.Add(this.fscPathText);
-                // The local copy is the same button instance as the field; the handler is attached
-                // to that shared instance.
-                var fscPathButton = this.fscPathButton;
                 // This is a curried helper. Given a button, it returns a function that attaches a
                 // callback to that button's Click event. Each call adds one more handler, so
                 // calling it twice for the same button would run the callback twice.
@@ -499,7 +494,7 @@ namespace Refunctor
                     // was picked and the text box keeps its current value.
                     if (_value != null)
                     {
-                        var path = ((Microsoft.FSharp.Core.FSharpOption<string>)_value).Value;
+                        var path = _value.Value;
                         this.sourceFilePathText.Text = path;
                     }
                 });
@@ -522,7 +517,6 @@ namespace Refunctor
                 outputFilePathStackPanel.Children.Add(this.outputPathText);
 
 
-                var outputPathButton = this.outputPathButton;
                 setCallback(outputPathButton)(delegate(RoutedEventArgs e)
                 {
                     var _value = UI.getFolderPath();
@@ -530,7 +524,7 @@ namespace Refunctor
                     {
                         // The result is the same folder picker as for the source path, and the
                         // same rule applies: only a chosen folder overwrites the text.
-                        var path = ((Microsoft.FSharp.Core.FSharpOption<string>)_value).Value;
+                        var path = _value.Value;
                         this.outputPathText.Text = path;
                     }
 
