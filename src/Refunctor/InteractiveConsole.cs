@@ -51,11 +51,10 @@ namespace Refunctor
                     // Only a "> " prompt at the start of a line splits it: an empty line and the
                     // text after it are queued. "> a> b" queues "" and "a> b", and a marker
                     // further along, as in "a> b", stays in the line.
-                    var idx = data.StartsWith("> ", StringComparison.Ordinal) ? 0 : -1;
-                    if (idx >= 0) //signal of error or something else happened
+                    if (data.StartsWith("> ", StringComparison.Ordinal)) //signal of error or something else happened
                     {
-                        outputQueue.Enqueue(data.Substring(0, idx));
-                        outputQueue.Enqueue(data.Substring(idx + 2));
+                        outputQueue.Enqueue(string.Empty);
+                        outputQueue.Enqueue(data.Substring(2));
                     }
                     else
                         outputQueue.Enqueue(e.Data);
